@@ -24,9 +24,10 @@ namespace UnityEngine
         {
             if (!(obj is GameObject gameObject) || gameObject.destroyed) return;
             foreach (Component component in gameObject.components)
+            {
                 Engine.Send(component, "OnDestroy");
-            foreach (Component component in gameObject.components)
                 component.destroyed = true;
+            }
             gameObject.destroyed = true;
             GameObject.live.Remove(gameObject);
             Engine.coroutines.RemoveAll(c => ReferenceEquals(c.owner.gameObject, gameObject));
