@@ -341,7 +341,7 @@ namespace Zombies_Anywhere
             GameObject spawnedObject = PhotonNetwork.Instantiate(
                 zombiePrefab.gameObject.name,
                 position,
-                rotation == default ? Quaternion.identity : rotation,
+                rotation.Equals(default(Quaternion)) ? Quaternion.identity : rotation,
                 0
             );
 

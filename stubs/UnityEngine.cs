@@ -49,6 +49,7 @@ namespace UnityEngine
                         field.SetValue(clone, field.GetValue(component));
             }
             copy.transform.position = position;
+            copy.transform.rotation = rotation;
             foreach (Component component in copy.components)
                 Engine.Send(component, "Awake");
             return copy;
@@ -100,6 +101,7 @@ namespace UnityEngine
     public class Transform : Component
     {
         public Vector3 position;
+        public Quaternion rotation;
         public Vector3 forward = Vector3.forward;
         public Vector3 localScale = Vector3.one;
     }

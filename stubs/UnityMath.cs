@@ -55,9 +55,10 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion { w = 1 };
 
-        public static bool operator ==(Quaternion a, Quaternion b) => a.x == b.x && a.y == b.y && a.z == b.z && a.w == b.w;
+        // As in Unity, == asks whether the rotations are the same (dot product close to 1); Equals compares components.
+        public static bool operator ==(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 0.999999f;
         public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-        public override bool Equals(object other) => other is Quaternion q && this == q;
+        public override bool Equals(object other) => other is Quaternion q && x == q.x && y == q.y && z == q.z && w == q.w;
         public override int GetHashCode() => (x, y, z, w).GetHashCode();
     }
 

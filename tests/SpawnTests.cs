@@ -22,6 +22,7 @@ namespace PeakZombies.Tests
             MushroomZombie zombie = ZombiesAnywhereMod.SpawnZombieAt(new Vector3(3, 0, 4));
             Assert.Equal("MushroomZombie(Clone)", zombie.gameObject.name);
             Assert.Equal(new Vector3(3, 0, 4), zombie.transform.position);
+            Assert.Equal(Quaternion.identity, zombie.transform.rotation);
             Assert.Same(zombie, Assert.Single(manager.zombies));
             Assert.Equal(3.1536e9f, zombie.lifetime);
             Assert.Equal(7f, zombie.reachForce);
